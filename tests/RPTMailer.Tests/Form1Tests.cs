@@ -54,6 +54,7 @@ namespace RPTMailer.Tests
             string[] rows = mail.Split(new[] { "<tr>" }, StringSplitOptions.None);
             Assert.Contains("<td>DOCUMENT NOT AVAILABLE</td>", rows.Single(r => r.Contains("AAAAA0001A")));
             Assert.Contains("<td>DOCUMENT EXPIRED</td>", rows.Single(r => r.Contains("AAAAA0002A")));
+            Assert.Contains("<td> 01-APR-2025 </td>", rows.Single(r => r.Contains("AAAAA0002A")));
             Assert.DoesNotContain("AAAAA0003A", mail);
             Assert.DoesNotContain("AAAAA0004A", mail);
             Assert.Empty(Data.NewMails(() => new Form1().SendDocMail("1", "4")));
