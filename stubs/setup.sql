@@ -6,6 +6,7 @@ ALTER ROLE tcigroup PASSWORD '<password>';
 SELECT 'CREATE DATABASE tlog OWNER tcigroup' WHERE NOT EXISTS (SELECT 1 FROM pg_database WHERE datname = 'tlog')\gexec
 \c tlog
 SET ROLE tcigroup;
+SET client_min_messages = warning;
 CREATE OR REPLACE FUNCTION nvl(anyelement, anyelement) RETURNS anyelement LANGUAGE sql IMMUTABLE AS 'SELECT COALESCE($1, $2)';
 CREATE OR REPLACE FUNCTION trunc(timestamp) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1::date';
 CREATE OR REPLACE FUNCTION to_date(date) RETURNS date LANGUAGE sql IMMUTABLE AS 'SELECT $1';
