@@ -197,7 +197,6 @@ namespace Oracle.DataAccess.Client
         public override int Size { get; set; }
         public override string SourceColumn { get; set; }
         public override bool SourceColumnNullMapping { get; set; }
-        public override DataRowVersion SourceVersion { get; set; }
         public override object Value { get; set; }
         public override void ResetDbType() { }
     }
@@ -214,9 +213,6 @@ namespace Oracle.DataAccess.Client
         }
 
         public override int Count => Items.Count;
-        public override bool IsFixedSize => false;
-        public override bool IsReadOnly => false;
-        public override bool IsSynchronized => false;
         public override object SyncRoot => Items;
         public override int Add(object value) { Items.Add((OracleParameter)value); return Items.Count - 1; }
         public override void AddRange(Array values) { foreach (object value in values) Add(value); }
@@ -296,7 +292,6 @@ namespace Oracle.DataAccess.Client
         public override long GetInt64(int ordinal) => reader.GetInt64(ordinal);
         public override string GetName(int ordinal) => reader.GetName(ordinal);
         public override int GetOrdinal(string name) => reader.GetOrdinal(name);
-        public override DataTable GetSchemaTable() => reader.GetSchemaTable();
         public override string GetString(int ordinal) => reader.GetString(ordinal);
         public override object GetValue(int ordinal) => reader.GetValue(ordinal);
         public override int GetValues(object[] values) => reader.GetValues(values);
