@@ -9,8 +9,6 @@ namespace RPTMailer.Tests
 {
     public class OperationTests
     {
-        static readonly OracleParameter[] None = new OracleParameter[0];
-
         /// <summary>
         /// A fresh OPR_ITEMS table holding AB (1) and CDE (2).
         /// </summary>
