@@ -3,7 +3,11 @@
 # and, once everything is built, the mail web service on http://localhost:8085/. Re-runnable.
 set -e
 cd "$(dirname "$0")/.."
-pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null
+if ! pg_lsclusters -h 15 main | grep -qw online; then
+    # a server that did not shut down leaves its socket's lock behind, and the PID in it may be taken again
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock
+    pg_ctlcluster 15 main start
+fi
 cat stubs/setup.sql src/RPTMailer/schema.sql | su postgres -c "psql -q -v ON_ERROR_STOP=1"
 dotnet build -nologo -v q
 if ! (exec 3<>/dev/tcp/127.0.0.1/8085) 2>/dev/null; then
