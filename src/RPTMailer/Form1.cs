@@ -93,7 +93,7 @@ namespace RPTMailer
                 // C is outer-joined with (+), so a valid mapping in B with no document row still
                 // appears with null C columns (the C.RP_PAN_NO IS NULL branch); otherwise a row is
                 // kept only if its document starts on or after the fixed year start and no row for
-                // the same PAN, company, division, nature and head is valid beyond today, with NVL
+                // the same PAN, company, division, nature and head is valid through today, with NVL
                 // treating a missing end date as expired; only PANs found in CT_SRM or CT_CCMF for
                 // the division are reported, and the listed relation types are excluded.
                 string str = @"SELECT 
@@ -153,7 +153,7 @@ namespace RPTMailer
                                                       AND X.DOC_FOR_DIV = C.DOC_FOR_DIV
                                                       AND X.RPT_NATURE_ID = C.RPT_NATURE_ID
                                                       AND X.RPT_HEAD_ID = C.RPT_HEAD_ID
-                                                      AND NVL(X.RP_TRANS_DOC_VALID_TO, DATE '2010-04-01') > TRUNC(SYSDATE)
+                                                      AND NVL(X.RP_TRANS_DOC_VALID_TO, DATE '2010-04-01') >= TRUNC(SYSDATE)
                                                 )
                                               )
                                               --document NOT AVAILABLE
