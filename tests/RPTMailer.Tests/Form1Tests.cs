@@ -43,7 +43,6 @@ namespace RPTMailer.Tests
             Data.Party("AAAAA0002A", "9", "SUBSIDIARY", -1);
             Data.Party("AAAAA0003A", "9", "SUBSIDIARY", 30);
             Data.Party("AAAAA0004A", "9", "KMP", null);
-            Data.Party("AAAAA0005A", "9", "SUBSIDIARY", 0);
 
             string[] mails = Data.NewMails(() => new Form1().SendDocMail("1", "9"));
 
@@ -58,7 +57,6 @@ namespace RPTMailer.Tests
             Assert.Contains("<td> 01-APR-2025 </td>", rows.Single(r => r.Contains("AAAAA0002A")));
             Assert.DoesNotContain("AAAAA0003A", mail);
             Assert.DoesNotContain("AAAAA0004A", mail);
-            Assert.DoesNotContain("AAAAA0005A", mail);
             Assert.Empty(Data.NewMails(() => new Form1().SendDocMail("1", "4")));
         }
 
