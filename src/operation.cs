@@ -115,8 +115,7 @@ public class operation
     /// </summary>
     public OracleDataAdapter DaDsSet(string sqlstr)
     {
-        OracleDataAdapter da = new OracleDataAdapter(sqlstr, con);
-        return da;
+        return new OracleDataAdapter(sqlstr, con);
     }
 
 
@@ -140,10 +139,7 @@ public class operation
 
         cmd = new OracleCommand(sqlstr, con);
 
-        OracleDataReader dr;
-
-        dr = cmd.ExecuteReader();
-        return dr;
+        return cmd.ExecuteReader();
     }
 
     public void sqinsert(string sqlstr)
@@ -251,7 +247,6 @@ public class operation
     /// </summary>
     public int QueryParamExecReturn(string SqlStr, OracleParameter[] Param)
     {
-        int affectedRecords = 0;
         if (con.State != System.Data.ConnectionState.Open)
         {
             con.Open();
@@ -262,7 +257,7 @@ public class operation
         {
             cmd.Parameters.Add(Param[i]);
         }
-        affectedRecords = cmd.ExecuteNonQuery();
+        int affectedRecords = cmd.ExecuteNonQuery();
         cmd.Dispose();
         return affectedRecords;
     }
@@ -296,13 +291,11 @@ public class operation
         }
         cmd = new OracleCommand(SqlStr, con);
         cmd.Parameters.Clear();
-        OracleDataReader dataReader = null;
         for (int i = 0; i < Param.Length; i++)
         {
             cmd.Parameters.Add(Param[i]);
         }
-        dataReader = cmd.ExecuteReader();
-        return dataReader;
+        return cmd.ExecuteReader();
     }
 
     /// <summary>
@@ -317,13 +310,11 @@ public class operation
         cmd = new OracleCommand(SqlStr, con);
         cmd.CommandType = CommandType.StoredProcedure;
         cmd.Parameters.Clear();
-        OracleDataReader dataReader = null;
         for (int i = 0; i < Param.Length; i++)
         {
             cmd.Parameters.Add(Param[i]);
         }
-        dataReader = cmd.ExecuteReader();
-        return dataReader;
+        return cmd.ExecuteReader();
     }
 
     public System.Data.DataSet ProcGetDataSet(string SqlStr, OracleParameter[] Param)
