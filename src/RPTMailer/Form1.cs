@@ -33,7 +33,6 @@ namespace RPTMailer
         {
             // Created before the try so the catch block can use it to report the error.
             RPTMailer.MailServicesGroup.Mail_WebServices obj = new RPTMailer.MailServicesGroup.Mail_WebServices();
-            string returnValue = "";
             try
             {
 
@@ -213,7 +212,7 @@ namespace RPTMailer
                 BodyContent = BodyContent + @"</table><br/><br/><br/> This is an auto Generated mail and need not reply !</div>";
                 if (documentStatus == "YES")
                 {
-                    returnValue = obj.MailSend("donotreply@company.example", ToList, CCList, BCCList, SubjectLine, BodyContent);
+                    obj.MailSend("donotreply@company.example", ToList, CCList, BCCList, SubjectLine, BodyContent);
                 }
 
                 ds.Clear();
@@ -229,12 +228,12 @@ namespace RPTMailer
                 using (System.IO.StreamWriter writer =
                new System.IO.StreamWriter(Application.StartupPath + "\\log.txt", true))
                 {
-                    writer.WriteLine(DateTime.Now.ToString() + "|" + ex.Message.ToString());
+                    writer.WriteLine(DateTime.Now.ToString() + "|" + ex.Message);
                     writer.Flush();
                     writer.Close();
                     writer.Dispose();
                 }
-                returnValue = obj.MailSend("donotreply@company.example", "developer1@company.example", "", "", "ERROR - RPT Data Intimation", ex.Message.ToString());
+                obj.MailSend("donotreply@company.example", "developer1@company.example", "", "", "ERROR - RPT Data Intimation", ex.Message);
                 this.Close();
                 Application.Exit();
             }
